@@ -1,0 +1,16 @@
+using TalvaTia.View;
+using Xamarin.Forms;
+
+namespace TalvaTia
+{
+    public class App : Application
+    {
+        public static bool isLogin;
+        public static bool isReported;
+
+        public App()
+        {
+            MainPage = new NavigationPage(new LoginPage());
+        }
+    }
+}
