@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Phone;
 using Rg.Plugins.Popup.Services;
 using TalvaTia.Model;
@@ -142,10 +143,10 @@ namespace TalvaTia.Tests
         }
 
         [Fact]
-        public void SubmitWithServerGoneToastsConnectionError()
+        public async Task SubmitWithServerGoneToastsConnectionError()
         {
             LogIn("KA01AB1234", "fleet123");
-            server.StopAsync().Wait();
+            await server.StopAsync();
             Open("12", "ATM", "100");
             Assert.Equal("Connection error, please try later", Toast.Last);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
