@@ -7,6 +7,7 @@ namespace TalvaTia
     {
         public static bool isLogin;
         public static bool isReported;
+        public static string usrPassword;
 
         public App()
         {

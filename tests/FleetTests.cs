@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Phone;
@@ -53,6 +54,7 @@ namespace TalvaTia.Tests
             Assert.Equal("Tata", Find<Label>("txtMake").Text);
             Assert.Equal("2019", Find<Label>("txtModel").Text);
             Assert.Equal("MAT448123A1B23456", Find<Label>("txtChasis").Text);
+            Assert.DoesNotContain("fleet123", app.Properties.Values);
             AssertCloseMode(false);
             Assert.False(Find<Picker>("picker").IsEnabled);
             Use("entRoute", "12");
@@ -90,6 +92,24 @@ namespace TalvaTia.Tests
             Assert.Equal("150 KM", Find<Label>("frm2Clcre").Text);
             Assert.Equal("checked.png", File(Find<Image>("ClstatusImg2")));
             Assert.False(Find<Frame>("frm3").IsVisible);
+        }
+
+        [Fact]
+        public void StatusReadsTheServerDateMonthFirstOnADayFirstPhone()
+        {
+            Report("1", "100", "3/4/2026 12:00:00 AM");
+            LogIn("KA01AB1234", "fleet123");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Platform.Use(Find<StackLayout>("StatusTabIcon").Children[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal("2026-03-04", Find<Label>("frm1Opdt").Text);
         }
 
         [Fact]

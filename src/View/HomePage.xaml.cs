@@ -1,6 +1,7 @@
 using Rg.Plugins.Popup.Services;
 using TalvaTia.Model;
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -94,12 +95,13 @@ namespace TalvaTia.View
         {
             if (await DisplayAlert("Logout", "Do you really want to exit?", "Yes", "No"))
             {
-                // Clearing Properties removes the stored credentials and vehicle details too. The
+                // Clearing Properties removes the stored vehicle number and details too. The
                 // next HomePage depends on a fresh login to fill them again before its indexers
                 // read them.
                 Application.Current.Properties.Clear();
                 App.isLogin = false;
                 App.isReported = false;
+                App.usrPassword = null;
                 await Navigation.PopToRootAsync();
             }
         }
@@ -146,13 +148,13 @@ namespace TalvaTia.View
         public async Task GetDetails()
         {
                 HttpClient client = new HttpClient();
-                // Builds the request from "usrVehicle" and "usrPassword". If either key is
+                // Builds the request from "usrVehicle" and App.usrPassword. If the key is
                 // missing, the indexer throws here, outside the try, so the exception reaches the
                 // caller.
                 LoginPage.UserEntry users = new LoginPage.UserEntry() 
                 {
                     Vehicle = Application.Current.Properties["usrVehicle"].ToString(), 
-                    Password = Application.Current.Properties["usrPassword"].ToString()
+                    Password = App.usrPassword
                 };
             try
             {
@@ -201,6 +203,7 @@ namespace TalvaTia.View
                 string errorMsg = "Connection error, please try later";
                 DependencyService.Get<iMessage>().LongTime(errorMsg);
             }
+            client.Dispose();
         }
 
         private async void TapReportCloseGesture_Tapped(object sender, EventArgs e)
@@ -248,10 +251,10 @@ namespace TalvaTia.View
                             frm1Opdt.Text = "";
                             try
                             {
-                                // The date is normalised to yyyy-MM-dd. When DateTime.Parse fails
-                                // under the device culture, the fallback treats the value as
-                                // month/day/year text.
-                                frm1Opdt.Text = DateTime.Parse(userList[i].OpenDate).ToString("yyyy-MM-dd");
+                                // The date is normalised to yyyy-MM-dd. The server's month/day/year
+                                // text is parsed with the invariant culture, whatever the device's;
+                                // when that fails, the fallback splits it as month/day/year text.
+                                frm1Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception P)
                             {
@@ -317,7 +320,7 @@ namespace TalvaTia.View
                             frm2Opdt.Text = "";
                             try
                             {
-                                frm2Opdt.Text = DateTime.Parse(userList[i].OpenDate).ToString("yyyy-MM-dd");
+                                frm2Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception P)
                             {
@@ -365,7 +368,7 @@ namespace TalvaTia.View
                             frm3Opdt.Text = "";
                             try
                             {
-                                frm3Opdt.Text = DateTime.Parse(userList[i].OpenDate).ToString("yyyy-MM-dd");
+                                frm3Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception P)
                             {
@@ -414,7 +417,7 @@ namespace TalvaTia.View
                             frm4Opdt.Text = "";
                             try
                             {
-                                frm4Opdt.Text = DateTime.Parse(userList[i].OpenDate).ToString("yyyy-MM-dd");
+                                frm4Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception P)
                             {
@@ -463,7 +466,7 @@ namespace TalvaTia.View
                             frm5Opdt.Text = "";
                             try
                             {
-                                frm5Opdt.Text = DateTime.Parse(userList[i].OpenDate).ToString("yyyy-MM-dd");
+                                frm5Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception P)
                             {
@@ -520,6 +523,7 @@ namespace TalvaTia.View
             }
             // Removes the busy popup after success, a non-success status, or a handled exception.
             await PopupNavigation.Instance.PopAsync(true);
+            client.Dispose();
         }
     }
 }

@@ -76,7 +76,7 @@ namespace TalvaTia.View
             string txtVehicle = TxtVehicle.Text;
             string txtPass = TxtPassword.Text;
             Application.Current.Properties["usrVehicle"] = txtVehicle;
-            Application.Current.Properties["usrPassword"] = txtPass;
+            App.usrPassword = txtPass;
 
             if (txtVehicle == null || txtVehicle == "")
             {
@@ -149,10 +149,12 @@ namespace TalvaTia.View
                 catch (Exception ex)
                 {
                     var msg = ex.Message;
+                    App.isLogin = false;
                     string Message = "Connection error in login, please try later";
                     DependencyService.Get<iMessage>().LongTime(Message);
                     await PopupNavigation.Instance.PopAsync(true);
                 }
+                client.Dispose();
             }
         }
 

@@ -82,6 +82,7 @@ namespace TalvaTia.View
                 DependencyService.Get<iMessage>().LongTime("Connection error, please try later");
             }
             await PopupNavigation.Instance.PopAsync(true);
+            client.Dispose();
         }
     }
 }
