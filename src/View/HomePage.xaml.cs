@@ -108,12 +108,11 @@ namespace TalvaTia.View
 
         private async void TapReportGesture_Tapped(object sender, EventArgs e)
         {
-            string v = entRoute.Text;
             // The route is stored before it is validated, so an empty or null route is still
             // written to "RouteNum" even when the method returns early.
             Application.Current.Properties["RouteNum"] = entRoute.Text;
 
-            if (v == null || v == "")
+            if (entRoute.Text == null || entRoute.Text == "")
             {
                 txtRouteNo.TextColor = Color.Red;
                 entRoute.Focus();
@@ -121,17 +120,14 @@ namespace TalvaTia.View
             }
             try
             {
-                // With no selection, SelectedIndex is -1 and the indexer throws. The catch turns
-                // that into the "pick a service" prompt. pickValue exists only to trigger that
-                // throw before the value is stored.
-                var pickValue = picker.Items[picker.SelectedIndex];
+                // With no selection, SelectedIndex is -1 and the indexer throws before the value
+                // is stored. The catch turns that into the "pick a service" prompt.
                 Application.Current.Properties["TypeServiceOpnTap"] = picker.Items[picker.SelectedIndex];
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 txtService.TextColor = Color.Red;
                 picker.Focus();
-                string x = ex.Message;
                 return;
             }
 
@@ -197,9 +193,8 @@ namespace TalvaTia.View
                     DependencyService.Get<iMessage>().LongTime(errorMsg);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string x = ex.Message;
                 string errorMsg = "Connection error, please try later";
                 DependencyService.Get<iMessage>().LongTime(errorMsg);
             }
@@ -256,7 +251,7 @@ namespace TalvaTia.View
                                 // when that fails, the fallback splits it as month/day/year text.
                                 frm1Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
-                            catch (Exception P)
+                            catch (Exception)
                             {
                                 // A worked example of the fallback: "3/14/2024 12:00:00 AM" splits
                                 // into ["3", "14", "2024 12:00:00 AM"]. Removing the midnight
@@ -322,7 +317,7 @@ namespace TalvaTia.View
                             {
                                 frm2Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
-                            catch (Exception P)
+                            catch (Exception)
                             {
                                 String[] strlist = userList[i].OpenDate.Split('/');
                                 frm2Opdt.Text = frm2Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
@@ -370,7 +365,7 @@ namespace TalvaTia.View
                             {
                                 frm3Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
-                            catch (Exception P)
+                            catch (Exception)
                             {
                                 String[] strlist = userList[i].OpenDate.Split('/');
                                 frm3Opdt.Text = frm3Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
@@ -419,7 +414,7 @@ namespace TalvaTia.View
                             {
                                 frm4Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
-                            catch (Exception P)
+                            catch (Exception)
                             {
                                 String[] strlist = userList[i].OpenDate.Split('/');
                                 frm4Opdt.Text = frm4Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
@@ -468,7 +463,7 @@ namespace TalvaTia.View
                             {
                                 frm5Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
-                            catch (Exception P)
+                            catch (Exception)
                             {
                                 String[] strlist = userList[i].OpenDate.Split('/');
                                 frm5Opdt.Text = frm5Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");

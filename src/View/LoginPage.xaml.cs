@@ -146,9 +146,8 @@ namespace TalvaTia.View
                         await PopupNavigation.Instance.PopAsync(true);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var msg = ex.Message;
                     App.isLogin = false;
                     string Message = "Connection error in login, please try later";
                     DependencyService.Get<iMessage>().LongTime(Message);
