@@ -50,10 +50,10 @@ namespace TalvaTia.View
             // both are visible.
             if (Application.Current.Properties.ContainsKey("Reporting"))
             {
-                // "1" selects close mode: route and service are shown read-only from the stored
-                // values, and only CloseTab can be tapped. Any other value selects open mode,
-                // where the driver enters a route and picks a service.
-                if (Application.Current.Properties["Reporting"].ToString() == "1")
+                // ReportingStatus.Open (an open vehicle) selects close mode: route and service are
+                // shown read-only from the stored values, and only CloseTab can be tapped. Any
+                // other value selects open mode, where the driver enters a route and picks a service.
+                if (Application.Current.Properties["Reporting"].ToString() == ReportingStatus.Open.ToString())
                 {
 
                     txtCloseRepoDatetime.Text = "Last Submission Date: " + Application.Current.Properties["CreatedDate"];
@@ -179,7 +179,7 @@ namespace TalvaTia.View
                     Application.Current.Properties["Mfyear"] = user[0].MfYear.ToString();
                     Application.Current.Properties["ChesisNo"] = user[0].ChesisNo.ToString();
                     // "Reporting" holds the ReportingType text. The constructor compares it with
-                    // "1" to choose between close mode and open mode.
+                    // ReportingStatus.Open to choose between close mode and open mode.
                     Application.Current.Properties["Reporting"] = user[0].ReportingType.ToString();
                     Application.Current.Properties["RouteNum"] = user[0].RouteNum.ToString();
                     Application.Current.Properties["ServiceType"] = user[0].ServiceType.ToString();
