@@ -147,7 +147,7 @@ namespace TalvaTia.View
                 // Builds the request from "usrVehicle" and App.usrPassword. If the key is
                 // missing, the indexer throws here, outside the try, so the exception reaches the
                 // caller.
-                LoginPage.UserEntry users = new LoginPage.UserEntry() 
+                LoginPage.UserEntry userEntry = new LoginPage.UserEntry() 
                 {
                     Vehicle = Application.Current.Properties["usrVehicle"].ToString(), 
                     Password = App.usrPassword
@@ -160,30 +160,30 @@ namespace TalvaTia.View
                 Uri uri = new Uri(String.Format(Model.WebApi.StrApiBaseUrl+ "/api/FLeetApp/ValidateUser", string.Empty));
                 client.DefaultRequestHeaders.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Model.WebApi.strBasicAuth);
-                StringContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(users), System.Text.Encoding.UTF8, "application/json");
+                StringContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(userEntry), System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    // Only the first element is used. An empty list makes user[0] throw after
+                    // Only the first element is used. An empty list makes users[0] throw after
                     // isLogin is already true, and the catch then shows the connection message.
                     App.isLogin = true;
 
                     string jsonResponse = await response.Content.ReadAsStringAsync();
-                    var user = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<UserCred>>(jsonResponse);
-                    Application.Current.Properties["Vehicle"] = user[0].Vehicle.ToString();
-                    Application.Current.Properties["RegionId"] = user[0].RegionId.ToString();
-                    Application.Current.Properties["BranchId"] = user[0].BranchId.ToString();
-                    Application.Current.Properties["Region"] = user[0].RegionName.ToString();
-                    Application.Current.Properties["Branch"] = user[0].BranchName.ToString();
-                    Application.Current.Properties["Make"] = user[0].Make.ToString();
-                    Application.Current.Properties["Mfyear"] = user[0].MfYear.ToString();
-                    Application.Current.Properties["ChesisNo"] = user[0].ChesisNo.ToString();
+                    var users = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<UserCred>>(jsonResponse);
+                    Application.Current.Properties["Vehicle"] = users[0].Vehicle.ToString();
+                    Application.Current.Properties["RegionId"] = users[0].RegionId.ToString();
+                    Application.Current.Properties["BranchId"] = users[0].BranchId.ToString();
+                    Application.Current.Properties["Region"] = users[0].RegionName.ToString();
+                    Application.Current.Properties["Branch"] = users[0].BranchName.ToString();
+                    Application.Current.Properties["Make"] = users[0].Make.ToString();
+                    Application.Current.Properties["Mfyear"] = users[0].MfYear.ToString();
+                    Application.Current.Properties["ChesisNo"] = users[0].ChesisNo.ToString();
                     // "Reporting" holds the ReportingType text. The constructor compares it with
                     // ReportingStatus.Open to choose between close mode and open mode.
-                    Application.Current.Properties["Reporting"] = user[0].ReportingType.ToString();
-                    Application.Current.Properties["RouteNum"] = user[0].RouteNum.ToString();
-                    Application.Current.Properties["ServiceType"] = user[0].ServiceType.ToString();
-                    Application.Current.Properties["CreatedDate"] = user[0].CreatedDateTime.ToString();
+                    Application.Current.Properties["Reporting"] = users[0].ReportingType.ToString();
+                    Application.Current.Properties["RouteNum"] = users[0].RouteNum.ToString();
+                    Application.Current.Properties["ServiceType"] = users[0].ServiceType.ToString();
+                    Application.Current.Properties["CreatedDate"] = users[0].CreatedDateTime.ToString();
                 }
                 else
                 {
@@ -217,7 +217,7 @@ namespace TalvaTia.View
             // The popup is pushed before the try, so the PopAsync at the end still runs after any
             // failure that the catch handles.
             await PopupNavigation.Instance.PushAsync(new PopupView(),true);
-            LoginPage.UserEntry users = new LoginPage.UserEntry() { Vehicle = Application.Current.Properties["usrVehicle"].ToString() };
+            LoginPage.UserEntry userEntry = new LoginPage.UserEntry() { Vehicle = Application.Current.Properties["usrVehicle"].ToString() };
             try
             {
                 // This cap is 100 times the one in GetDetails, which gives 25,600,000 bytes,
@@ -226,16 +226,16 @@ namespace TalvaTia.View
                 Uri uri = new Uri(String.Format(Model.WebApi.StrApiBaseUrl + "/api/FleetApp/FleetReportStatus", string.Empty));
                 client.DefaultRequestHeaders.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Model.WebApi.strBasicAuth);
-                StringContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(users), System.Text.Encoding.UTF8, "application/json");
+                StringContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(userEntry), System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
                     string jsonResponse = await response.Content.ReadAsStringAsync();
-                    var userList = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<FleetAppReportSummary>>(jsonResponse);
+                    var reportList = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<FleetAppReportSummary>>(jsonResponse);
                     // Only indices 0 to 4 have frames. Entries beyond the fifth are read by the
                     // loop but never shown. Frames from an earlier, longer result are not hidden
                     // again when a refresh returns fewer entries.
-                    for (int i=0; i<=userList.Count-1;i++)
+                    for (int i=0; i<=reportList.Count-1;i++)
                     {
                         if (i == 0)
                         {
@@ -249,7 +249,7 @@ namespace TalvaTia.View
                                 // The date is normalised to yyyy-MM-dd. The server's month/day/year
                                 // text is parsed with the invariant culture, whatever the device's;
                                 // when that fails, the fallback splits it as month/day/year text.
-                                frm1Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                                frm1Opdt.Text = DateTime.Parse(reportList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception)
                             {
@@ -258,7 +258,7 @@ namespace TalvaTia.View
                                 // suffix gives "2024", so the label reads "2024-3-14" without zero
                                 // padding. A value with fewer than three parts throws, and the
                                 // outer catch shows the exception message.
-                                String[] strlist = userList[i].OpenDate.Split('/');
+                                String[] strlist = reportList[i].OpenDate.Split('/');
                                 frm1Opdt.Text = frm1Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM","");
                                 frm1Opdt.Text = frm1Opdt.Text +"-"+ strlist[0].ToString();
                                 frm1Opdt.Text = frm1Opdt.Text + "-" + strlist[1].ToString();
@@ -267,7 +267,7 @@ namespace TalvaTia.View
                             // Only the exact text "Open Done" shows the check icon. Any other
                             // value, including null or a difference in letter case, shows the
                             // cancel icon.
-                            if (userList[i].OpenStatus == "Open Done")
+                            if (reportList[i].OpenStatus == "Open Done")
                             {
                                 OpstatusImg1.Source = ImageSource.FromFile("checked.png");
                             }
@@ -277,17 +277,17 @@ namespace TalvaTia.View
                             }
                             // Both branches show the opening odometer reading, so OpenCreated has
                             // no effect on what is displayed.
-                            if (userList[i].OpenCreated == "" || userList[i].OpenCreated == null)
+                            if (reportList[i].OpenCreated == "" || reportList[i].OpenCreated == null)
                             {
-                                frm1Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm1Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             else
                             {
-                                frm1Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm1Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             // Only the exact text "Close Done" counts as closed. Every other value
                             // shows the cancel icon.
-                            if (userList[i].CloseStatus == "Close Done")
+                            if (reportList[i].CloseStatus == "Close Done")
                             {
                                 ClstatusImg1.Source = ImageSource.FromFile("checked.png");
                             }
@@ -297,13 +297,13 @@ namespace TalvaTia.View
                             }
                             // The closing reading is shown only when ClsCreated is non-empty.
                             // Otherwise the label is left blank.
-                            if (userList[i].ClsCreated == "" || userList[i].ClsCreated == null)
+                            if (reportList[i].ClsCreated == "" || reportList[i].ClsCreated == null)
                             {
                                 frm1Clcre.Text = "";
                             }
                             else
                             {
-                                frm1Clcre.Text = userList[i].ClsKM.ToString() + " KM";
+                                frm1Clcre.Text = reportList[i].ClsKM.ToString() + " KM";
                             }
                         }
                         // Frames 2 to 5 repeat the steps used for frame 1, each working on its own
@@ -315,16 +315,16 @@ namespace TalvaTia.View
                             frm2Opdt.Text = "";
                             try
                             {
-                                frm2Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                                frm2Opdt.Text = DateTime.Parse(reportList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception)
                             {
-                                String[] strlist = userList[i].OpenDate.Split('/');
+                                String[] strlist = reportList[i].OpenDate.Split('/');
                                 frm2Opdt.Text = frm2Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
                                 frm2Opdt.Text = frm2Opdt.Text + "-" + strlist[0].ToString();
                                 frm2Opdt.Text = frm2Opdt.Text + "-" + strlist[1].ToString();
                             }
-                            if (userList[i].OpenStatus == "Open Done")
+                            if (reportList[i].OpenStatus == "Open Done")
                             {
                                 OpstatusImg2.Source = ImageSource.FromFile("checked.png");
                             }
@@ -332,15 +332,15 @@ namespace TalvaTia.View
                             {
                                 OpstatusImg2.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].OpenCreated == "" || userList[i].OpenCreated == null)
+                            if (reportList[i].OpenCreated == "" || reportList[i].OpenCreated == null)
                             {
-                                frm2Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm2Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             else
                             {
-                                frm2Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm2Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
-                            if (userList[i].CloseStatus == "Close Done")
+                            if (reportList[i].CloseStatus == "Close Done")
                             {
                                 ClstatusImg2.Source = ImageSource.FromFile("checked.png");
                             }
@@ -348,13 +348,13 @@ namespace TalvaTia.View
                             {
                                 ClstatusImg2.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].ClsCreated == "" || userList[i].ClsCreated == null)
+                            if (reportList[i].ClsCreated == "" || reportList[i].ClsCreated == null)
                             {
                                 frm2Clcre.Text = "";
                             }
                             else
                             {
-                                frm2Clcre.Text = userList[i].ClsKM.ToString() + " KM";
+                                frm2Clcre.Text = reportList[i].ClsKM.ToString() + " KM";
                             }
                         }
                         if (i == 2)
@@ -363,17 +363,17 @@ namespace TalvaTia.View
                             frm3Opdt.Text = "";
                             try
                             {
-                                frm3Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                                frm3Opdt.Text = DateTime.Parse(reportList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception)
                             {
-                                String[] strlist = userList[i].OpenDate.Split('/');
+                                String[] strlist = reportList[i].OpenDate.Split('/');
                                 frm3Opdt.Text = frm3Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
                                 frm3Opdt.Text = frm3Opdt.Text + "-" + strlist[0].ToString();
                                 frm3Opdt.Text = frm3Opdt.Text + "-" + strlist[1].ToString();
                             }
 
-                            if (userList[i].OpenStatus == "Open Done")
+                            if (reportList[i].OpenStatus == "Open Done")
                             {
                                 OpstatusImg3.Source = ImageSource.FromFile("checked.png");
                             }
@@ -381,15 +381,15 @@ namespace TalvaTia.View
                             {
                                 OpstatusImg3.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].OpenCreated == "" || userList[i].OpenCreated == null)
+                            if (reportList[i].OpenCreated == "" || reportList[i].OpenCreated == null)
                             {
-                                frm3Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm3Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             else
                             {
-                                frm3Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm3Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
-                            if (userList[i].CloseStatus == "Close Done")
+                            if (reportList[i].CloseStatus == "Close Done")
                             {
                                 ClstatusImg3.Source = ImageSource.FromFile("checked.png");
                             }
@@ -397,13 +397,13 @@ namespace TalvaTia.View
                             {
                                 ClstatusImg3.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].ClsCreated == "" || userList[i].ClsCreated == null)
+                            if (reportList[i].ClsCreated == "" || reportList[i].ClsCreated == null)
                             {
                                 frm3Clcre.Text = "";
                             }
                             else
                             {
-                                frm3Clcre.Text = userList[i].ClsKM.ToString() + " KM";
+                                frm3Clcre.Text = reportList[i].ClsKM.ToString() + " KM";
                             }
                         }
                         if (i == 3)
@@ -412,17 +412,17 @@ namespace TalvaTia.View
                             frm4Opdt.Text = "";
                             try
                             {
-                                frm4Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                                frm4Opdt.Text = DateTime.Parse(reportList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception)
                             {
-                                String[] strlist = userList[i].OpenDate.Split('/');
+                                String[] strlist = reportList[i].OpenDate.Split('/');
                                 frm4Opdt.Text = frm4Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
                                 frm4Opdt.Text = frm4Opdt.Text + "-" + strlist[0].ToString();
                                 frm4Opdt.Text = frm4Opdt.Text + "-" + strlist[1].ToString();
                             }
 
-                            if (userList[i].OpenStatus == "Open Done")
+                            if (reportList[i].OpenStatus == "Open Done")
                             {
                                 OpstatusImg4.Source = ImageSource.FromFile("checked.png");
                             }
@@ -430,15 +430,15 @@ namespace TalvaTia.View
                             {
                                 OpstatusImg4.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].OpenCreated == "" || userList[i].OpenCreated == null)
+                            if (reportList[i].OpenCreated == "" || reportList[i].OpenCreated == null)
                             {
-                                frm4Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm4Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             else
                             {
-                                frm4Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm4Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
-                            if (userList[i].CloseStatus == "Close Done")
+                            if (reportList[i].CloseStatus == "Close Done")
                             {
                                 ClstatusImg4.Source = ImageSource.FromFile("checked.png");
                             }
@@ -446,13 +446,13 @@ namespace TalvaTia.View
                             {
                                 ClstatusImg4.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].ClsCreated == "" || userList[i].ClsCreated == null)
+                            if (reportList[i].ClsCreated == "" || reportList[i].ClsCreated == null)
                             {
                                 frm4Clcre.Text = "";
                             }
                             else
                             {
-                                frm4Clcre.Text = userList[i].ClsKM.ToString() + " KM";
+                                frm4Clcre.Text = reportList[i].ClsKM.ToString() + " KM";
                             }
                         }
                         if (i == 4)
@@ -461,16 +461,16 @@ namespace TalvaTia.View
                             frm5Opdt.Text = "";
                             try
                             {
-                                frm5Opdt.Text = DateTime.Parse(userList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+                                frm5Opdt.Text = DateTime.Parse(reportList[i].OpenDate, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
                             }
                             catch (Exception)
                             {
-                                String[] strlist = userList[i].OpenDate.Split('/');
+                                String[] strlist = reportList[i].OpenDate.Split('/');
                                 frm5Opdt.Text = frm5Opdt.Text + strlist[2].ToString().Replace(" 12:00:00 AM", "");
                                 frm5Opdt.Text = frm5Opdt.Text + "-" + strlist[0].ToString();
                                 frm5Opdt.Text = frm5Opdt.Text + "-" + strlist[1].ToString();
                             }
-                            if (userList[i].OpenStatus == "Open Done")
+                            if (reportList[i].OpenStatus == "Open Done")
                             {
                                 OpstatusImg5.Source = ImageSource.FromFile("checked.png");
                             }
@@ -478,15 +478,15 @@ namespace TalvaTia.View
                             {
                                 OpstatusImg5.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].OpenCreated == "" || userList[i].OpenCreated == null)
+                            if (reportList[i].OpenCreated == "" || reportList[i].OpenCreated == null)
                             {
-                                frm5Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm5Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
                             else
                             {
-                                frm5Opcre.Text = userList[i].OpnKM.ToString() + " KM";
+                                frm5Opcre.Text = reportList[i].OpnKM.ToString() + " KM";
                             }
-                            if (userList[i].CloseStatus == "Close Done")
+                            if (reportList[i].CloseStatus == "Close Done")
                             {
                                 ClstatusImg5.Source = ImageSource.FromFile("checked.png");
                             }
@@ -494,13 +494,13 @@ namespace TalvaTia.View
                             {
                                 ClstatusImg5.Source = ImageSource.FromFile("cancel.png");
                             }
-                            if (userList[i].ClsCreated == "" || userList[i].ClsCreated == null)
+                            if (reportList[i].ClsCreated == "" || reportList[i].ClsCreated == null)
                             {
                                 frm5Clcre.Text = "";
                             }
                             else
                             {
-                                frm5Clcre.Text = userList[i].ClsKM.ToString() + " KM";
+                                frm5Clcre.Text = reportList[i].ClsKM.ToString() + " KM";
                             }
                         }
                     }

@@ -119,9 +119,9 @@ namespace TalvaTia.View
                     if (response.IsSuccessStatusCode)
                     {
                         App.isLogin = true;
-                        var content1 = await response.Content.ReadAsStringAsync();
+                        var jsonResponse = await response.Content.ReadAsStringAsync();
 
-                        var users = JsonConvert.DeserializeObject<List<UserCred>>(content1);
+                        var users = JsonConvert.DeserializeObject<List<UserCred>>(jsonResponse);
                         //Write Data in Device
                         Application.Current.Properties["Vehicle"] = users[0].Vehicle.ToString();
                         Application.Current.Properties["RegionId"] = users[0].RegionId.ToString();
